@@ -12,7 +12,7 @@ namespace RecognizeSignature {
 
 		
 		// The database connection string
-		public static string connectionString = "Persist Security Info=False;User ID=appuser;pwd=<PASSWORD>;Data Source=dbserver.example\\SQLEXPRESS;Packet Size=4096;Workstation ID=203.0.113.10\\SQLEXPRESS; Initial Catalog=RecognizeSignature";
+		public static string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["RecognizeSignature"].ConnectionString;
 
 		#region Properties
 		// Which columns are stored in persistent storage 
