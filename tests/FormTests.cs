@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Ink;
 using Xunit;
@@ -78,6 +80,12 @@ namespace RecognizeSignature.Tests
 
 				MenuItem help = d.Get<MenuItem>("menuHelp");
 				Assert.Equal(report, Driver.CloseMessageBox(() => help.PerformClick()));
+
+				// The stand-in's mouse is never plugged in later, so its TabletAdded is raised here.
+				Delegate tabletAdded = (Delegate)typeof(InkCollector).GetField("TabletAdded", BindingFlags.NonPublic | BindingFlags.Instance)
+					.GetValue(d.Get<InkCollector>("myInkCollector"));
+				Assert.Equal(d.Form.ReportTablet(mouse),
+					Driver.CloseMessageBox(() => tabletAdded.DynamicInvoke(null, new InkCollectorTabletAddedEventArgs(mouse))));
 			}
 		}
 	}

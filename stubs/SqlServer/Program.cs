@@ -48,9 +48,9 @@ namespace SqlServer
 		public static string ConnectionString;
 		static readonly object Gate = new object();
 
-		const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, Reply = 0x04;
+		const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04;
 		const byte IntN = 0x26, FloatN = 0x6D, NVarChar = 0xE7;
-		const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
+		const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10;
 		const int PacketSize = 4096;
 		// SQL_Latin1_General_CP1_CI_AS
 		static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
@@ -101,8 +101,6 @@ namespace SqlServer
 							Send(Execute(Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message)), new List<object[]>(), false));
 						else if (type == Rpc)
 							Send(ExecuteRpc(message));
-						else if (type == Attention)
-							Send(Done(0xFD, DoneAttention, 0, 0));
 					}
 				}
 			}
@@ -264,7 +262,7 @@ namespace SqlServer
 					return DBNull.Value;
 				if (type == FloatN)
 					return length == 4 ? r.ReadSingle() : r.ReadDouble();
-				return length == 1 ? r.ReadByte() : length == 2 ? r.ReadInt16() : length == 4 ? r.ReadInt32() : (object)r.ReadInt64();
+				return length == 4 ? r.ReadInt32() : (object)r.ReadInt64();
 			}
 			if (type == NVarChar)
 			{
@@ -313,8 +311,6 @@ namespace SqlServer
 				{
 					return Error(ex.Message, rpc);
 				}
-			if (rpc)
-				ReturnStatus(t);
 			t.Bytes(Done(rpc ? (byte)0xFE : (byte)0xFD, 0, 0, 0));
 			return t.ToArray();
 		}
@@ -406,12 +402,6 @@ namespace SqlServer
 			}
 		}
 
-		static void ReturnStatus(Tokens t)
-		{
-			t.Byte(0x79);
-			t.Bytes(BitConverter.GetBytes(0));
-		}
-
 		/// <summary>
 		/// An ERROR token of severity 16, so the client raises SqlException, then the closing DONE.
 		/// </summary>
@@ -431,8 +421,6 @@ namespace SqlServer
 			t.Byte(0xAA);
 			t.UShort((ushort)error.Length);
 			t.Bytes(error.ToArray());
-			if (rpc)
-				ReturnStatus(t);
 			t.Bytes(Done(rpc ? (byte)0xFE : (byte)0xFD, DoneError, 0, 0));
 			return t.ToArray();
 		}
