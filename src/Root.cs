@@ -101,7 +101,7 @@ namespace RecognizeSignature {
 				Console.WriteLine(ex.Message);
 				Console.WriteLine(ex.StackTrace);
 			if (cn.State == System.Data.ConnectionState.Open) cn.Close();
-				return results.ToArray();
+				throw;
 			}
 		}
 		// Simple persistence support
@@ -137,7 +137,7 @@ namespace RecognizeSignature {
 				Console.WriteLine(ex.Message);
 				Console.WriteLine(ex.StackTrace);
 			if (cn.State == System.Data.ConnectionState.Open) cn.Close();
-				return results.ToArray();
+				throw;
 			}
 		}
 		// Simple persistence support
@@ -165,8 +165,8 @@ namespace RecognizeSignature {
 						command.Parameters.AddWithValue("@p" + paramIndex, h[columnName]);
 						paramIndex++;
 					}
-					// With no column besides Id, the length here is 0 and Substring throws; the
-					// catch then leaves id at -1.
+					// With no column besides Id, the length here is 0 and Substring throws; id stays
+					// -1 and the exception reaches the caller.
 					strCol = strCol.Substring(0, strCol.Length-1);  //remove trailing comma
 					strVal = strVal.Substring(0, strVal.Length-1);  //remove trailing comma
 
@@ -174,22 +174,11 @@ namespace RecognizeSignature {
 					command.CommandText = sqlCommand;
 					command.ExecuteNonQuery();
 
-					//Calculate actual id
-					string cons="";
+					//Calculate actual id: the identity value that this connection's INSERT generated
 					SqlCommand selectCommand = new SqlCommand();
 					selectCommand.Connection = cn;
-					paramIndex = 0;
-					foreach(object columnName in h.Keys)
-					{
-						if(columnName.ToString()=="Id")
-							continue;
-						cons = cons + columnName + " = @p" + paramIndex + " and ";
-						selectCommand.Parameters.AddWithValue("@p" + paramIndex, h[columnName]);
-						paramIndex++;
-					}
-					cons = cons.Substring(0, cons.Length-5);  //remove trailing "AND "
 
-					string commandStr = "SELECT Id FROM [" + TableName + "] WHERE " + cons;
+					string commandStr = "SELECT @@IDENTITY AS Id";
 					selectCommand.CommandText = commandStr;
 					SqlDataReader reader = selectCommand.ExecuteReader();
 					reader.Read();
@@ -201,6 +190,7 @@ namespace RecognizeSignature {
 				Console.WriteLine(ex.Message);
 				Console.WriteLine(ex.StackTrace);
 			if (cn.State == System.Data.ConnectionState.Open) cn.Close();
+				throw;
 			}
 		}
 
@@ -238,6 +228,7 @@ namespace RecognizeSignature {
 				Console.WriteLine(ex.Message);
 				Console.WriteLine(ex.StackTrace);
 			if (cn.State == System.Data.ConnectionState.Open) cn.Close();
+				throw;
 			}
 		}
 		/// <summary>

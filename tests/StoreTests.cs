@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data.SqlClient;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -154,6 +155,9 @@ namespace RecognizeSignature.Tests
 			Person person = new Person("7501020018", "Elena", "Todorova", "Vasileva");
 			person.Create();
 			Assert.True(person.id > 0);
+			Person twin = new Person("7501020018", "Elena", "Todorova", "Vasileva");
+			twin.Create();
+			Assert.Equal(person.id + 1, twin.id);
 			Person stored = Person.GetPersonById(person.id);
 			Assert.Equal("Elena Todorova Vasileva", stored.DisplayId);
 			Assert.Equal(1, stored.Sex);
@@ -174,7 +178,10 @@ namespace RecognizeSignature.Tests
 			Assert.True(Root.ExecuteCommand("UPDATE Signature SET Kind = 2 WHERE Id = " + sign.id));
 			Assert.Single(new Signature().Find("Kind = 2"));
 			Assert.False(Root.ExecuteCommand("UPDATE Nowhere SET Kind = 2"));
-			Assert.Empty(new Signature().Find("NoSuchColumn = 1"));
+			Assert.Throws<SqlException>(() => new Signature().Find("NoSuchColumn = 1"));
+			sign.TableName = "Nowhere";
+			Assert.Throws<SqlException>(() => sign.Update());
+			sign.TableName = "Signature";
 
 			Assert.True(sign.Delete("Id = " + sign.id));
 			Assert.Empty(new Signature().Find("Id = " + sign.id));

@@ -149,8 +149,8 @@ namespace RecognizeSignature.DataBase
         {
             Signature sign = new Signature();
             string constraint = "Id_Person=" + idPerson + " and Kind = 0";
-            // Find returns an empty array on a database error as well as when no samples exist;
-            // the averages below run either way.
+            // With no samples Find returns an empty array and the averages below are 0; a database
+            // error throws instead.
             object[] objs = sign.Find(constraint);
 
             ArrayList distance = new ArrayList();

@@ -74,11 +74,13 @@ namespace SqlServer
 
 		/// <summary>
 		/// Rewrites only what SQLite reads otherwise than SQL Server: a bracketed name with trailing
-		/// spaces, an int IDENTITY column and the (max) length.
+		/// spaces, an int IDENTITY column, the (max) length and @@IDENTITY (the last id this
+		/// session inserted).
 		/// </summary>
 		public static string Translate(string sql)
 		{
 			sql = Regex.Replace(sql, @"\[([^\]]*?)\s+\]", "[$1]");
+			sql = Regex.Replace(sql, @"@@IDENTITY\b", "last_insert_rowid()", RegexOptions.IgnoreCase);
 			sql = Regex.Replace(sql, @"\bint\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", RegexOptions.IgnoreCase);
 			return Regex.Replace(sql, @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
 		}
