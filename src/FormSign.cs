@@ -81,6 +81,7 @@ namespace RecognizeSignature
 				{
 					components.Dispose();
 				}
+				myInkCollector.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -524,8 +525,8 @@ namespace RecognizeSignature
 			Person person = new Person();
 
 			// The person is looked up only for the first of the ten samples; the later nine reuse
-			// the PersonId stored here. Neither switching mode nor Clear empties signatureData, so
-			// a half-collected batch carries over.
+			// the PersonId stored here. Clear does not empty signatureData; choosing collection
+			// mode again drops a half-collected batch.
 			if(signatureData.Count==0)
 			{
 				string F_name = tbFName.Text;
@@ -677,8 +678,8 @@ namespace RecognizeSignature
 		}
 
 		/// <summary>
-		/// Clears the panel so the first sample of a batch starts without ink from recognition
-		/// mode.
+		/// Starts a new batch at sample one, dropping any half-collected one, and clears the panel
+		/// so the first sample starts without ink from recognition mode.
 		/// </summary>
 		private void menuInputData_Click(object sender, System.EventArgs e)
 		{
@@ -688,6 +689,7 @@ namespace RecognizeSignature
 				menuRecognize.Checked = false;
 				btnRecognize.Text = "Add";
 				lSignature.Text = "Signature: 1";
+				signatureData.Clear();
 				DeleteInkCollector();
 			}
 			else
@@ -697,6 +699,7 @@ namespace RecognizeSignature
 				menuRecognize.Checked = false;
 				btnRecognize.Text = "Add";
 				lSignature.Text = "Signature: 1";
+				signatureData.Clear();
 				DeleteInkCollector();
 			}		
 		}

@@ -69,6 +69,18 @@ namespace RecognizeSignature.Tests
 				Assert.Equal("&Add", add.Text);
 				Assert.Equal("Signature: 1", d.Get<Label>("lSignature").Text);
 				Assert.Equal("", d.Get<TextBox>("tbFName").Text);
+
+				// Leaving collection mode midway drops the batch; the next is for the names typed then.
+				d.Names("Petar", "Petrov", "Dimov");
+				d.Draw(stroke);
+				add.PerformClick();
+				d.Get<MenuItem>("menuRecognize").PerformClick();
+				d.Get<MenuItem>("menuInputData").PerformClick();
+				d.Names("Georgi", "Georgiev", "Dimov");
+				d.Draw(stroke);
+				add.PerformClick();
+				Assert.Equal("Signature: 2", d.Get<Label>("lSignature").Text);
+				PersonId("Georgi", "Georgiev", "Dimov");
 			}
 
 			int id = PersonId("Ivan", "Petrov", "O''Neil");
