@@ -17,6 +17,8 @@ namespace RecognizeSignature.Tests
 			Assert.False(Person.IsEgn("8602290029"));   // right check digit, no 29 Feb 1986
 			Assert.False(Person.IsEgn("750102001"));
 			Assert.True(Person.IsEgn("1111111110"));    // a sum mod 11 of 10 counts as 0
+			Assert.False(Person.IsEgn("750102A018"));   // a letter among the digits
+			Assert.False(Person.IsEgn("752A020018"));   // a letter in a month code of the 1800s
 		}
 
 		[Fact]

@@ -200,7 +200,7 @@ namespace RecognizeSignature.DataBase
                 mesec = iMonth.ToString();
                 godina = "18" + godina;
             }
-            if (mesec[0] == '4' || mesec[0] == '5')
+            else if (mesec[0] == '4' || mesec[0] == '5')
             {
                 int iMonth = int.Parse(mesec);
                 iMonth -= 40;
@@ -229,16 +229,19 @@ namespace RecognizeSignature.DataBase
             if (mesec[0] == '0' || mesec[0] == '1')
                 godina = "19" + godina;
 
+            int iMonth;
             if (mesec[0] == '2' || mesec[0] == '3')
             {
-                int iMonth = int.Parse(mesec);
+                if (!int.TryParse(mesec, out iMonth))
+                    return false;
                 iMonth -= 20;
                 mesec = iMonth.ToString();
                 godina = "18" + godina;
             }
-            if (mesec[0] == '4' || mesec[0] == '5')
+            else if (mesec[0] == '4' || mesec[0] == '5')
             {
-                int iMonth = int.Parse(mesec);
+                if (!int.TryParse(mesec, out iMonth))
+                    return false;
                 iMonth -= 40;
                 mesec = iMonth.ToString();
                 godina = "20" + godina;
@@ -257,7 +260,12 @@ namespace RecognizeSignature.DataBase
             int sum = 0;
             int i = 0;
             foreach (int weigth in weights)
-                sum += int.Parse(Egn[i++].ToString()) * weigth;
+            {
+                int digit;
+                if (!int.TryParse(Egn[i++].ToString(), out digit))
+                    return false;
+                sum += digit * weigth;
+            }
 
             // Определя се остатъка от целочислено деление между 11 и полученото число "SUM'.
             sum %= 11;
