@@ -164,7 +164,7 @@ namespace RecognizeSignature
             Angle = Math.Atan(tg);
 
             if (Angle < 0)
-                Angle = Math.PI - Angle;
+                Angle = Math.PI + Angle;
 
             return Angle;
         }
@@ -227,16 +227,20 @@ namespace RecognizeSignature
             return hist;
         }
         /// <summary>
-        /// Sum of index times count, divided by the bin count minus 1 in integer arithmetic. For
-        /// example, [1,0,2] gives (0+0+4)/2 = 2.
+        /// Sum of index times count, divided by the total count. For example, [1,0,2] gives
+        /// (0+0+4)/3. An empty histogram gives 0.
         /// </summary>
         private double GetCenterHistogram(ArrayList histogram)
         {
             int sum = 0;
+            int all = 0;
             for (int i = 0; i < histogram.Count; i++)
+            {
                 sum = sum + i * (int)histogram[i];
-            if (histogram.Count > 1)
-                sum = sum / (histogram.Count - 1);
+                all = all + (int)histogram[i];
+            }
+            if (all > 0)
+                return (double)sum / all;
             return sum;
         }
         /// <summary>

@@ -48,8 +48,9 @@ namespace RecognizeSignature
                 int[] p = null;
                 if( this.IsTypePacketSupport(PacketDescription, PacketProperty.NormalPressure))
                     p = stroke.GetPacketValuesByProperty(PacketProperty.NormalPressure);
-                // One value per packet, so the pressure list stays parallel to the X and Y lists.
-                int[] pressure = GenerateRondomPressure(y.Length);
+                // One value per packet, so the pressure list stays parallel to the X and Y lists. A
+                // tablet without pressure gets the generated values instead.
+                int[] pressure = p != null ? p : GenerateRondomPressure(y.Length);
                 int[] T = null;
                 if (this.IsTypePacketSupport(PacketDescription, PacketProperty.TimerTick))
                     T = stroke.GetPacketValuesByProperty(PacketProperty.TimerTick);

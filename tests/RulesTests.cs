@@ -65,10 +65,10 @@ namespace RecognizeSignature.Tests
 			Assert.Equal(10, data.Length);
 			Assert.Equal(7, data.Width);
 			Assert.Equal(10.0 / 7, data.Complexity);
-			// Histogram X [1,0,0,1,0,0,1] centred at 9/6 = 1: (1 + 4 + 25) / 5.
-			Assert.Equal(6, data.GetDispersia("X"));
-			// Histogram Y [2,0,0,0,1] centred at 4/4 = 1: (2 + 9) / 3.
-			Assert.Equal(11.0 / 3, data.GetDispersia("Y"));
+			// Histogram X [1,0,0,1,0,0,1] centred at 9/3 = 3: (9 + 0 + 9) / 5.
+			Assert.Equal(3.6, data.GetDispersia("X"), 12);
+			// Histogram Y [2,0,0,0,1] centred at 4/3: (2 * 16/9 + 64/9) / 3.
+			Assert.Equal(32.0 / 9, data.GetDispersia("Y"), 12);
 			Assert.Equal(2, data.GetDispersia("P"));
 			Assert.Equal(0, data.GetDispersia("Z"));
 		}
@@ -80,10 +80,10 @@ namespace RecognizeSignature.Tests
 			SignCalculateData down = new SignCalculateData(new ArrayList { 0, 4 }, new ArrayList { 0, 3 },
 				new ArrayList { 0, 1 }, new Rectangle(0, 0, 5, 4), 1);
 			Assert.Equal(Math.PI / 4, down.GetAngle_GC_WC(), 12);
-			// Geometric centre (2,1), weight centre (0,3): dx/dy = -1, so PI - (-PI/4).
+			// Geometric centre (2,1), weight centre (0,3): dx/dy = -1, so PI + (-PI/4).
 			SignCalculateData up = new SignCalculateData(new ArrayList { 4, 0 }, new ArrayList { 0, 3 },
 				new ArrayList { 0, 1 }, new Rectangle(0, 0, 5, 4), 1);
-			Assert.Equal(Math.PI + Math.PI / 4, up.GetAngle_GC_WC(), 12);
+			Assert.Equal(3 * Math.PI / 4, up.GetAngle_GC_WC(), 12);
 		}
 
 		[Fact]
