@@ -562,7 +562,7 @@ namespace RecognizeSignature
 
 			string str="";
 
-			str = SignProperties.SaveIncCollectorToString(myInkCollector);
+			str = SignProperties.SaveInkCollectorToString(myInkCollector);
 
 			Signature signature = new Signature(middleDistance, angle, X_dispersia, Y_dispersia,
                            P_dispersia, str, PersonId,

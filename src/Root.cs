@@ -296,12 +296,12 @@ namespace RecognizeSignature {
 				return new DateTime(1900,1,1);
 			}
 			date = date.Trim();
-			int sut = date.IndexOf(".");
-			int den = int.Parse(date.Substring(0,sut));
-			date=date.Substring(sut+1);
-			sut = date.IndexOf(".");
-			int mes = int.Parse(date.Substring(0, sut));
-			date=date.Substring(sut+1,4);
+			int dot = date.IndexOf(".");
+			int den = int.Parse(date.Substring(0,dot));
+			date=date.Substring(dot+1);
+			dot = date.IndexOf(".");
+			int mes = int.Parse(date.Substring(0, dot));
+			date=date.Substring(dot+1,4);
 			int godina = int.Parse(date);
 			return  new DateTime(godina, mes, den);
 		}

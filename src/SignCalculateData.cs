@@ -51,8 +51,8 @@ namespace RecognizeSignature
         {
             // Shifting by Left and Top puts coordinates in 0..Width-1 and 0..Height-1 when the box
             // holds every point. The histograms below use these values directly as bin indices.
-            this.xAxis = NormalizeCordinate(xAxis, boundingBox.Left);
-            this.yAxis = NormalizeCordinate(yAxis, boundingBox.Top);
+            this.xAxis = NormalizeCoordinate(xAxis, boundingBox.Left);
+            this.yAxis = NormalizeCoordinate(yAxis, boundingBox.Top);
             this.normalPressure = normalPressure;
             // There is one pressure bin for each value from 0 to the sample count minus 1.
             // Pressures outside that range are not counted.
@@ -78,17 +78,14 @@ namespace RecognizeSignature
             this.normalPressure = new ArrayList();
         }
 
-        private ArrayList NormalizeCordinate(ArrayList Cord, int value)
+        private ArrayList NormalizeCoordinate(ArrayList coordinates, int origin)
         {
-            ArrayList All = new ArrayList();
+            ArrayList normalized = new ArrayList();
 
-            for (int i = 0; i < Cord.Count; i++)
-            {
-                int tmp = ((int)Cord[i]) - value;
-                All.Add(tmp);
-            }
+            for (int i = 0; i < coordinates.Count; i++)
+                normalized.Add((int)coordinates[i] - origin);
 
-            return All;
+            return normalized;
         }
         /// <summary>
         /// Integer mean of all points, truncated. For example, x values 3 and 4 give 3. With no

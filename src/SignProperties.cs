@@ -18,7 +18,7 @@ namespace RecognizeSignature
             Strokes strokes = myInkCollector.Ink.Strokes;
 
             ArrayList dataX, dataY, dataP;
-            GetDataFromSrokes(strokes, out dataX, out dataY, out dataP);
+            GetDataFromStrokes(strokes, out dataX, out dataY, out dataP);
             // PointsOnly encloses the packet points alone, so the normalized coordinates start at
             // 0.
             Rectangle rectangle = myInkCollector.Ink.GetBoundingBox(BoundingBoxMode.PointsOnly);
@@ -30,7 +30,7 @@ namespace RecognizeSignature
         /// Appends every stroke's packets in stroke order to three parallel lists. All three lists
         /// always end up the same length.
         /// </summary>
-        public void GetDataFromSrokes(Strokes theStrokes,
+        public void GetDataFromStrokes(Strokes theStrokes,
                                        out ArrayList xAxis,
                                        out ArrayList yAxis,
                                        out ArrayList normalPressure)
@@ -50,7 +50,7 @@ namespace RecognizeSignature
                     p = stroke.GetPacketValuesByProperty(PacketProperty.NormalPressure);
                 // One value per packet, so the pressure list stays parallel to the X and Y lists. A
                 // tablet without pressure gets the generated values instead.
-                int[] pressure = p != null ? p : GenerateRondomPressure(y.Length);
+                int[] pressure = p != null ? p : GeneratePressure(y.Length);
                 int[] T = null;
                 if (this.IsTypePacketSupport(PacketDescription, PacketProperty.TimerTick))
                     T = stroke.GetPacketValuesByProperty(PacketProperty.TimerTick);
@@ -86,7 +86,7 @@ namespace RecognizeSignature
             return Ok;
         }
 
-        private int[] GenerateRondomPressure(int count)
+        private int[] GeneratePressure(int count)
         {
             Random rand = new Random();
 
@@ -105,7 +105,7 @@ namespace RecognizeSignature
         /// The Base64 form is ASCII text. Trailing zero bytes are cut off before decoding, so no
         /// NUL characters reach the string. All-zero data gives an empty string.
         /// </summary>
-        public static string SaveIncCollectorToString(InkCollector myInkCollector )
+        public static string SaveInkCollectorToString(InkCollector myInkCollector )
         {
             UTF8Encoding utf= new UTF8Encoding();
             byte[] data;

@@ -26,7 +26,7 @@ namespace RecognizeSignature
         /// count and complexity weigh more in the distance. For example, one extra stroke alone
         /// adds 1000.
         /// </summary>
-        public static ArrayList GetSignPropertie(RecognizeSignature.DataBase.Signature sg)
+        public static ArrayList GetSignProperties(RecognizeSignature.DataBase.Signature sg)
         {
             ArrayList data = new ArrayList();
 
@@ -46,7 +46,7 @@ namespace RecognizeSignature
 
         /// <summary>
         /// Nearest neighbour among stored signatures with Kind = 1, using the distance over
-        /// GetSignPropertie values.
+        /// GetSignProperties values.
         /// </summary>
         public static Person RecognizeSignaturePerson_Evklid(Signature signTablet)
         {
@@ -57,7 +57,7 @@ namespace RecognizeSignature
 
             object[] sgnArray = sgn.Find(Query);
 
-            ArrayList propSignTablet = SignRecognize.GetSignPropertie(signTablet);
+            ArrayList propSignTablet = SignRecognize.GetSignProperties(signTablet);
             ArrayList propSignDB = new ArrayList();
 
             // Stored signatures at this distance or farther never match. If none match, id stays
@@ -67,7 +67,7 @@ namespace RecognizeSignature
 
             for (int i = 0; i < sgnArray.Length; i++)
             {
-                propSignDB = SignRecognize.GetSignPropertie((Signature)sgnArray[i]);
+                propSignDB = SignRecognize.GetSignProperties((Signature)sgnArray[i]);
                 double l = SignRecognize.EvklidDistance(propSignTablet, propSignDB);
                 // The strict comparison keeps the first of several equal distances.
                 if (distance > l)

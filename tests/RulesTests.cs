@@ -99,7 +99,7 @@ namespace RecognizeSignature.Tests
 		public void DistanceOverScaledFeatures()
 		{
 			Signature sign = new Signature(1.5, 0.5, 2, 3, 4, "", 7, 2, 30, 40, 50.5, 1.25, 0);
-			Assert.Equal(new ArrayList { 1.5, 50.0, 2.0, 3.0, 4.0, 2000, 30, 40, 50.5, 1250.0 }, SignRecognize.GetSignPropertie(sign));
+			Assert.Equal(new ArrayList { 1.5, 50.0, 2.0, 3.0, 4.0, 2000, 30, 40, 50.5, 1250.0 }, SignRecognize.GetSignProperties(sign));
 			Assert.Equal(5, SignRecognize.EvklidDistance(new ArrayList { 3, 4.0, 9 }, new ArrayList { 0, 0.0 }));
 		}
 	}

@@ -259,12 +259,12 @@ namespace RecognizeSignature.DataBase
             // Проверка по контролно число
             int sum = 0;
             int i = 0;
-            foreach (int weigth in weights)
+            foreach (int weight in weights)
             {
                 int digit;
                 if (!int.TryParse(Egn[i++].ToString(), out digit))
                     return false;
-                sum += digit * weigth;
+                sum += digit * weight;
             }
 
             // Определя се остатъка от целочислено деление между 11 и полученото число "SUM'.
