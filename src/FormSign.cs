@@ -14,7 +14,7 @@ namespace RecognizeSignature
 	public class FormSign : System.Windows.Forms.Form
 	{
         private System.Windows.Forms.Button btnRecognize;
-		private System.Windows.Forms.Button btnClose;		
+		private System.Windows.Forms.Button btnClear;		
 
 		private ArrayList theTimeTick = new ArrayList();
  
@@ -29,21 +29,21 @@ namespace RecognizeSignature
 
 		private int PersonId = 0;
 
-		private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.MainMenu mainMenu1;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.Label lFName;
+        private System.Windows.Forms.Label lSName;
+        private System.Windows.Forms.Label lLName;
+        private System.Windows.Forms.MainMenu mainMenu;
+        private System.Windows.Forms.MenuItem menuMode;
+        private System.Windows.Forms.MenuItem menuMethod;
+        private System.Windows.Forms.MenuItem menuAbout;
         private System.Windows.Forms.MenuItem menuHelp;
         private System.Windows.Forms.MenuItem menuRecognize;
         private System.Windows.Forms.MenuItem menuInputData;
         private System.Windows.Forms.TextBox tbFName;
         private System.Windows.Forms.TextBox tbSName;
         private System.Windows.Forms.TextBox tbLName;
-        private System.Windows.Forms.MenuItem menuItem4;
-        private System.Windows.Forms.MenuItem menuItem5;
+        private System.Windows.Forms.MenuItem menuEvklid;
+        private System.Windows.Forms.MenuItem menuMahalanobis;
         private System.ComponentModel.Container components = null;
 		
         public FormSign()
@@ -89,24 +89,24 @@ namespace RecognizeSignature
 		private void InitializeComponent()
 		{
             this.btnRecognize = new System.Windows.Forms.Button();
-            this.btnClose = new System.Windows.Forms.Button();
+            this.btnClear = new System.Windows.Forms.Button();
             this.lSignature = new System.Windows.Forms.Label();
             this.panelInk = new System.Windows.Forms.Panel();
-            this.label1 = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
-            this.label3 = new System.Windows.Forms.Label();
+            this.lFName = new System.Windows.Forms.Label();
+            this.lSName = new System.Windows.Forms.Label();
+            this.lLName = new System.Windows.Forms.Label();
             this.tbFName = new System.Windows.Forms.TextBox();
             this.tbSName = new System.Windows.Forms.TextBox();
             this.tbLName = new System.Windows.Forms.TextBox();
-            this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.mainMenu = new System.Windows.Forms.MainMenu();
+            this.menuMode = new System.Windows.Forms.MenuItem();
             this.menuRecognize = new System.Windows.Forms.MenuItem();
             this.menuInputData = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.menuMethod = new System.Windows.Forms.MenuItem();
+            this.menuEvklid = new System.Windows.Forms.MenuItem();
+            this.menuAbout = new System.Windows.Forms.MenuItem();
             this.menuHelp = new System.Windows.Forms.MenuItem();
-            this.menuItem5 = new System.Windows.Forms.MenuItem();
+            this.menuMahalanobis = new System.Windows.Forms.MenuItem();
             this.SuspendLayout();
             // 
             // btnRecognize
@@ -117,13 +117,13 @@ namespace RecognizeSignature
             this.btnRecognize.Text = "&Recognize";
             this.btnRecognize.Click += new System.EventHandler(this.btnRecognize_Click);
             // 
-            // btnClose
+            // btnClear
             // 
-            this.btnClose.Location = new System.Drawing.Point(312, 208);
-            this.btnClose.Name = "btnClose";
-            this.btnClose.TabIndex = 1;
-            this.btnClose.Text = "&Clear";
-            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
+            this.btnClear.Location = new System.Drawing.Point(312, 208);
+            this.btnClear.Name = "btnClear";
+            this.btnClear.TabIndex = 1;
+            this.btnClear.Text = "&Clear";
+            this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
             // 
             // lSignature
             // 
@@ -141,29 +141,29 @@ namespace RecognizeSignature
             this.panelInk.Size = new System.Drawing.Size(288, 128);
             this.panelInk.TabIndex = 3;
             // 
-            // label1
+            // lFName
             // 
-            this.label1.Location = new System.Drawing.Point(16, 56);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(64, 16);
-            this.label1.TabIndex = 4;
-            this.label1.Text = "First Name";
+            this.lFName.Location = new System.Drawing.Point(16, 56);
+            this.lFName.Name = "lFName";
+            this.lFName.Size = new System.Drawing.Size(64, 16);
+            this.lFName.TabIndex = 4;
+            this.lFName.Text = "First Name";
             // 
-            // label2
+            // lSName
             // 
-            this.label2.Location = new System.Drawing.Point(16, 104);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(80, 16);
-            this.label2.TabIndex = 5;
-            this.label2.Text = "Second Name";
+            this.lSName.Location = new System.Drawing.Point(16, 104);
+            this.lSName.Name = "lSName";
+            this.lSName.Size = new System.Drawing.Size(80, 16);
+            this.lSName.TabIndex = 5;
+            this.lSName.Text = "Second Name";
             // 
-            // label3
+            // lLName
             // 
-            this.label3.Location = new System.Drawing.Point(16, 152);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(64, 23);
-            this.label3.TabIndex = 6;
-            this.label3.Text = "Last Name";
+            this.lLName.Location = new System.Drawing.Point(16, 152);
+            this.lLName.Name = "lLName";
+            this.lLName.Size = new System.Drawing.Size(64, 23);
+            this.lLName.TabIndex = 6;
+            this.lLName.Text = "Last Name";
             // 
             // tbFName
             // 
@@ -189,18 +189,18 @@ namespace RecognizeSignature
             this.tbLName.TabIndex = 10;
             this.tbLName.Text = "";
             // 
-            // mainMenu1
+            // mainMenu
             // 
-            this.mainMenu1.MenuItems.Add(this.menuItem1);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
-            this.mainMenu1.MenuItems.Add(this.menuItem3);
+            this.mainMenu.MenuItems.Add(this.menuMode);
+            this.mainMenu.MenuItems.Add(this.menuMethod);
+            this.mainMenu.MenuItems.Add(this.menuAbout);
             // 
-            // menuItem1
+            // menuMode
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.MenuItems.Add(this.menuRecognize);
-            this.menuItem1.MenuItems.Add(this.menuInputData);
-            this.menuItem1.Text = "Mode";
+            this.menuMode.Index = 0;
+            this.menuMode.MenuItems.Add(this.menuRecognize);
+            this.menuMode.MenuItems.Add(this.menuInputData);
+            this.menuMode.Text = "Mode";
             // 
             // menuRecognize
             // 
@@ -215,24 +215,24 @@ namespace RecognizeSignature
             this.menuInputData.Text = "Collection of Signature";
             this.menuInputData.Click += new System.EventHandler(this.menuInputData_Click);
             // 
-            // menuItem2
+            // menuMethod
             // 
-            this.menuItem2.Index = 1;
-            this.menuItem2.MenuItems.Add(this.menuItem4);
-            this.menuItem2.MenuItems.Add(this.menuItem5);
-            this.menuItem2.Text = "Method";
+            this.menuMethod.Index = 1;
+            this.menuMethod.MenuItems.Add(this.menuEvklid);
+            this.menuMethod.MenuItems.Add(this.menuMahalanobis);
+            this.menuMethod.Text = "Method";
             // 
-            // menuItem4
+            // menuEvklid
             // 
-            this.menuItem4.Checked = true;
-            this.menuItem4.Index = 0;
-            this.menuItem4.Text = "Evklid Distance";
+            this.menuEvklid.Checked = true;
+            this.menuEvklid.Index = 0;
+            this.menuEvklid.Text = "Evklid Distance";
             // 
-            // menuItem3
+            // menuAbout
             // 
-            this.menuItem3.Index = 2;
-            this.menuItem3.MenuItems.Add(this.menuHelp);
-            this.menuItem3.Text = "About";
+            this.menuAbout.Index = 2;
+            this.menuAbout.MenuItems.Add(this.menuHelp);
+            this.menuAbout.Text = "About";
             // 
             // menuHelp
             // 
@@ -240,10 +240,10 @@ namespace RecognizeSignature
             this.menuHelp.Text = "Help";
             this.menuHelp.Click += new System.EventHandler(this.menuHelp_Click);
             // 
-            // menuItem5
+            // menuMahalanobis
             // 
-            this.menuItem5.Index = 1;
-            this.menuItem5.Text = "Mahalanobis Distance";
+            this.menuMahalanobis.Index = 1;
+            this.menuMahalanobis.Text = "Mahalanobis Distance";
             // 
             // FormSign
             // 
@@ -252,15 +252,15 @@ namespace RecognizeSignature
             this.Controls.Add(this.tbLName);
             this.Controls.Add(this.tbSName);
             this.Controls.Add(this.tbFName);
-            this.Controls.Add(this.label3);
-            this.Controls.Add(this.label2);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lLName);
+            this.Controls.Add(this.lSName);
+            this.Controls.Add(this.lFName);
             this.Controls.Add(this.panelInk);
             this.Controls.Add(this.lSignature);
-            this.Controls.Add(this.btnClose);
+            this.Controls.Add(this.btnClear);
             this.Controls.Add(this.btnRecognize);
             this.MaximizeBox = false;
-            this.Menu = this.mainMenu1;
+            this.Menu = this.mainMenu;
             this.Name = "FormSign";
             this.Text = "Recognize Signature";
             this.Load += new System.EventHandler(this.FormSign_Load);
@@ -520,7 +520,7 @@ namespace RecognizeSignature
 			int width = sign.properties.Width;
 			double length = sign.properties.Length;
 			double complexity = sign.properties.Complexity;
-			int Special = 0;
+			int kind = 0;
 
 			Person person = new Person();
 
@@ -566,7 +566,7 @@ namespace RecognizeSignature
 
 			Signature signature = new Signature(middleDistance, angle, X_dispersia, Y_dispersia,
                            P_dispersia, str, PersonId,
-						   Strokes,Pixels, width, length, complexity, Special);
+						   Strokes,Pixels, width, length, complexity, kind);
 
 			signatureData.Add(signature);
 	
@@ -619,14 +619,14 @@ namespace RecognizeSignature
 			int width = sign.properties.Width;
 			double length = sign.properties.Length;
 			double complexity = sign.properties.Complexity;
-			int Special = 0;
+			int kind = 0;
 
 			// Only the computed features take part in matching, so the trial carries an empty ink
 			// string and person id 0.
 			RecognizeSignature.DataBase.Signature trialSignature =
 				new RecognizeSignature.DataBase.Signature(middleDistance, angle, X_dispersia, Y_dispersia,
 				P_dispersia, "", 0,
-				Strokes, Pixels, width, length, complexity, Special);
+				Strokes, Pixels, width, length, complexity, kind);
 
 			
 			switch(method)
@@ -722,7 +722,7 @@ namespace RecognizeSignature
 			myInkCollector.Enabled = true;
 		}
 
-		private void btnClose_Click(object sender, System.EventArgs e)
+		private void btnClear_Click(object sender, System.EventArgs e)
 		{
 			DeleteInkCollector();
 		}   

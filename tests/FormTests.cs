@@ -17,7 +17,7 @@ namespace RecognizeSignature.Tests
 				Assert.Equal("Recognize Signature", d.Form.Text);
 				Assert.True(d.Get<Panel>("panelInk").IsHandleCreated);
 				Assert.Equal("&Recognize", d.Get<Button>("btnRecognize").Text);
-				Assert.Equal("&Clear", d.Get<Button>("btnClose").Text);
+				Assert.Equal("&Clear", d.Get<Button>("btnClear").Text);
 				Assert.True(d.Get<InkCollector>("myInkCollector").Enabled);
 			}
 		}
@@ -34,7 +34,7 @@ namespace RecognizeSignature.Tests
 				Assert.Equal(31, sign.properties.Width);
 				Assert.Equal(5 + System.Math.Sqrt(27 * 27 + 6 * 6), sign.properties.Length, 9);
 
-				d.Get<Button>("btnClose").PerformClick();
+				d.Get<Button>("btnClear").PerformClick();
 				Assert.Equal(0, d.Get<InkCollector>("myInkCollector").Ink.Strokes.Count);
 				d.Draw(new[] { new Point(5, 5), new Point(6, 6) });
 				Assert.Equal(1, d.Get<InkCollector>("myInkCollector").Ink.Strokes.Count);
