@@ -283,12 +283,10 @@ namespace RecognizeSignature
 
 		public void MyStrokeHandler(object sender, InkCollectorStrokeEventArgs e)
 		{
-			long LastTick = DateTime.Now.ToFileTime();			
 		}
 		public void MyPacketHandler(object sender, InkCollectorNewPacketsEventArgs e)
 		{
-			long LastTick = DateTime.Now.ToFileTime();			
-			theTimeTick.Add(LastTick);
+			theTimeTick.Add(DateTime.Now.ToFileTime());
 		}					
 		/// <summary>
 		/// Shows the capability report for each tablet connected while the first collector is
@@ -560,9 +558,7 @@ namespace RecognizeSignature
 					PersonId = ((Person)people[0]).id;
 			}
 
-			string str="";
-
-			str = SignProperties.SaveInkCollectorToString(myInkCollector);
+			string str = SignProperties.SaveInkCollectorToString(myInkCollector);
 
 			Signature signature = new Signature(middleDistance, angle, X_dispersia, Y_dispersia,
                            P_dispersia, str, PersonId,

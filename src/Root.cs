@@ -325,8 +325,7 @@ namespace RecognizeSignature {
 		/// id -1 marks an object not yet stored; Create and Update rely on it.
 		/// </summary>
 		public Root() {
-			string[] k = {};
-			this.extraColumns = k;
+			this.extraColumns = new string[] {};
 			this.commonColumns = new string[] {"Id"};
 			this.id = -1;
 

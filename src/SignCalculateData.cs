@@ -137,9 +137,8 @@ namespace RecognizeSignature
         {
             Point g = this.GetGeometCenter();
             Point w = this.GetWeightCenter();
-            double dis = 0;
-            dis = Math.Pow(g.X - w.X, 2) + Math.Pow(g.Y - w.Y, 2);
-            dis = Math.Pow(dis, (0.5f));
+            double dis = Math.Pow(g.X - w.X, 2) + Math.Pow(g.Y - w.Y, 2);
+            dis = Math.Pow(dis, 0.5);
 
             return dis;
         }
@@ -157,7 +156,7 @@ namespace RecognizeSignature
             if (b == 0)
                 return (Math.PI/2);
 
-            double tg = ((double)(g.X - w.X)) / (double)(g.Y - w.Y);
+            double tg = (g.X - w.X) / b;
             Angle = Math.Atan(tg);
 
             if (Angle < 0)
@@ -195,9 +194,8 @@ namespace RecognizeSignature
         private double Dispersia(ArrayList histogram)
         {
             double Sum = 0;
-            double gr = 0;
             double Dis = 0;
-            gr = GetCenterHistogram(histogram);
+            double gr = GetCenterHistogram(histogram);
 
             for (int i = 0; i < histogram.Count; i++)
                 Sum = Sum + ((int)histogram[i]) * Math.Pow((i - gr), 2);

@@ -88,15 +88,10 @@ namespace RecognizeSignature
 
         private int[] GeneratePressure(int count)
         {
-            Random rand = new Random();
-
             int[] Pressure = new int[count];
 
             for (int i = 0; i < count; i++)
-            {
-                int a = i;
-                Pressure[i] = a;
-            }
+                Pressure[i] = i;
 
             return Pressure;
         }
@@ -108,10 +103,7 @@ namespace RecognizeSignature
         public static string SaveInkCollectorToString(InkCollector myInkCollector )
         {
             UTF8Encoding utf= new UTF8Encoding();
-            byte[] data;
-            data = myInkCollector.Ink.Save(PersistenceFormat.Base64InkSerializedFormat);
-
-            string s;
+            byte[] data = myInkCollector.Ink.Save(PersistenceFormat.Base64InkSerializedFormat);
 
             // After this loop, i + 1 is the length up to and including the last non-zero byte.
             int i = data.Length - 1;
@@ -120,9 +112,7 @@ namespace RecognizeSignature
                     break;
             i++;
 
-            s = utf.GetString(data, 0, i);
-
-            return s;
+            return utf.GetString(data, 0, i);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace RecognizeSignature
             object[] sgnArray = sgn.Find(Query);
 
             ArrayList propSignTablet = SignRecognize.GetSignProperties(signTablet);
-            ArrayList propSignDB = new ArrayList();
+            ArrayList propSignDB;
 
             // Stored signatures at this distance or farther never match. If none match, id stays
             // 0.

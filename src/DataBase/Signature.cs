@@ -187,7 +187,7 @@ namespace RecognizeSignature.DataBase
             double dispP = SignCalculateData.SrednoAritmetichno(dispersiaP);
             int numStrokes = (int)SignCalculateData.SrednoAritmetichno(numberStrokes);
             int numPixels = (int)SignCalculateData.SrednoAritmetichno(numberPixels);
-            int wi = (int)SignCalculateData.SrednoAritmetichno(width); ;
+            int wi = (int)SignCalculateData.SrednoAritmetichno(width);
             double len = SignCalculateData.SrednoAritmetichno(length);
             double comp = SignCalculateData.SrednoAritmetichno(complexity);
 
